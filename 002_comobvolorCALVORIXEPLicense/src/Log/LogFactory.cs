@@ -32,7 +32,7 @@ namespace com.obvolor.CALVORIX.EPLicense.Log
             try
             {
                 string strCfgFileDir = System.Reflection.Assembly.GetEntryAssembly().Location;
-                int i = strCfgFileDir.LastIndexOf("\\");
+                int i = strCfgFileDir.LastIndexOf(Path.DirectorySeparatorChar);
                 if (i != -1)
                 {
                     strCfgFileDir = strCfgFileDir.Substring(0, i) + "\\Plugin\\EPLicense\\";

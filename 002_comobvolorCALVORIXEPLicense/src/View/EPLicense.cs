@@ -118,9 +118,9 @@ namespace com.obvolor.CALVORIX.EPLicense.View
 			{
 				string pluginFolder="";
 				string exeAssembly=Assembly.GetEntryAssembly().Location;
-				int pos=exeAssembly.LastIndexOf("\\");
+				int pos=exeAssembly.LastIndexOf(Path.DirectorySeparatorChar);
 				// The DLLs are read from Plugin\EPLicense\ beside the entry executable. With no
-				// backslash in the path, the folder stays empty and a relative path is used.
+				// separator in the path, the folder stays empty and a relative path is used.
 				if(pos!=-1)	pluginFolder= exeAssembly.Substring(0,pos)+"\\Plugin\\EPLicense\\";
 				//取类库版本信息
 				string[] ArrayUnitName=new string[2]{"EPLicense","com.obvolor.CALVORIX.EPLicense.InterfaceDef"};
@@ -167,7 +167,7 @@ namespace com.obvolor.CALVORIX.EPLicense.View
 			{
 				string pluginFolder="";
 				string exeAssembly=Assembly.GetEntryAssembly().Location;
-				int pos=exeAssembly.LastIndexOf("\\");
+				int pos=exeAssembly.LastIndexOf(Path.DirectorySeparatorChar);
 				if(pos!=-1)	pluginFolder= exeAssembly.Substring(0,pos)+"\\Plugin\\EPLicense\\";
 					
 				PInfo.PlugIcon=this.Icon;

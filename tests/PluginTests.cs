@@ -1,0 +1,106 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Web.Services.Protocols;
+using com.obvolor.CALVORIX.EPLicense.Log;
+using com.obvolor.CALVORIX.EPLicense.WebReference;
+using com.obvolor.CALVORIX.PlugInterface;
+using Xunit;
+using Plugin = com.obvolor.CALVORIX.EPLicense.View.EPLicense;
+
+namespace EPLicense.Tests
+{
+	/// <summary>
+	/// The runner is started from the build folder, which holds Plugin/EPLicense/ as the host's does.
+	/// </summary>
+	public class PluginTests
+	{
+		private static readonly string PluginFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Plugin", "EPLicense");
+
+		[Fact]
+		public void GetVersions_ReadsTheDllsInThePluginFolder()
+		{
+			ProductInfo objInfo = new Plugin().GetVersions();
+
+			string strVer = typeof(Plugin).Assembly.GetName().Version.ToString();
+			Assert.Equal("EPLicense", objInfo.ID);
+			Assert.Equal("许可证管理", objInfo.Name);
+			Assert.Equal(strVer, objInfo.Ver);
+			Assert.Equal(2, objInfo.UnitList.Count);
+			UnitInfo objUnit = (UnitInfo)objInfo.UnitList[1];
+			Assert.Equal("InterfaceDef", objUnit.Name);
+			Assert.Equal(typeof(com.obvolor.CALVORIX.EPLicense.InterfaceDef.CConfig).Assembly.GetName().Version.ToString(), objUnit.Ver);
+			Assert.Equal(File.GetLastWriteTime(Path.Combine(PluginFolder, "com.obvolor.CALVORIX.EPLicense.InterfaceDef.dll")).ToShortDateString(), objUnit.LUPDate);
+		}
+
+		[Fact]
+		public void GetPluginInfo_NamesThePluginWithTheFormsIcon()
+		{
+			Plugin objPlugin = new Plugin();
+			PluginInfo objInfo = objPlugin.GetPluginInfo();
+
+			Assert.Equal("EPLicense", objInfo.Name);
+			Assert.Equal("许可证管理", objInfo.TypeName);
+			Assert.NotNull(objInfo.PlugIcon);
+			Assert.Same(objPlugin.Icon, objInfo.PlugIcon);
+		}
+
+		[Fact]
+		public void Log_WritesTheErrorIntoThePluginsLog()
+		{
+			string strMessage = "test " + Guid.NewGuid();
+			new EPLicenseException(ErrorCode.S001, strMessage).Log();
+
+			using (FileStream fs = new FileStream(Path.Combine(PluginFolder, "log", "error", "log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+			{
+				Assert.Contains("(EPLicense Error-S001)" + strMessage + "[InnerException:null]", new StreamReader(fs).ReadToEnd());
+			}
+		}
+
+		[Fact]
+		public void LicenceService_CallIsRefusedByTheServer()
+		{
+			TcpListener objFree = new TcpListener(IPAddress.Loopback, 0);
+			objFree.Start();
+			int nPort = ((IPEndPoint)objFree.LocalEndpoint).Port;
+			objFree.Stop();
+			string strServer = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs", "LicenceServer", "server.py");
+			using (Process objServer = Process.Start(new ProcessStartInfo("python3", "\"" + strServer + "\" 127.0.0.1 " + nPort) { UseShellExecute = false }))
+			{
+				try
+				{
+					WaitForPort(nPort);
+					LicenceManageServiceService objService = new LicenceManageServiceService();
+					objService.Service_SetAdd("127.0.0.1:" + nPort);
+
+					SoapException objEx = Assert.Throws<SoapException>(() => objService.getLicenceInfo("u1"));
+					Assert.Equal("licence refused", objEx.Message);
+				}
+				finally
+				{
+					objServer.Kill();
+				}
+			}
+		}
+
+		private static void WaitForPort(int nPort)
+		{
+			for (int i = 0; ; i++)
+			{
+				try
+				{
+					new TcpClient("127.0.0.1", nPort).Close();
+					return;
+				}
+				catch (SocketException)
+				{
+					if (i == 100)
+						throw;
+					System.Threading.Thread.Sleep(100);
+				}
+			}
+		}
+	}
+}
