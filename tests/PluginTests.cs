@@ -22,7 +22,18 @@ namespace EPLicense.Tests
 		[Fact]
 		public void GetVersions_ReadsTheDllsInThePluginFolder()
 		{
-			ProductInfo objInfo = new Plugin().GetVersions();
+			// The host may be started from any folder.
+			string strCurrent = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = Path.GetTempPath();
+			ProductInfo objInfo;
+			try
+			{
+				objInfo = new Plugin().GetVersions();
+			}
+			finally
+			{
+				Environment.CurrentDirectory = strCurrent;
+			}
 
 			string strVer = typeof(Plugin).Assembly.GetName().Version.ToString();
 			Assert.Equal("EPLicense", objInfo.ID);
