@@ -190,7 +190,6 @@ namespace com.obvolor.CALVORIX.EPLicense.View
             // EPLicenseMainFrm
             // 
             this.AutoScaleBaseSize = new System.Drawing.Size(6, 14);
-            this.ClientSize = new System.Drawing.Size(386, 146);
             this.ControlBox = false;
             this.Controls.Add(this.button4);
             this.Controls.Add(this.button2);
@@ -203,6 +202,8 @@ namespace com.obvolor.CALVORIX.EPLicense.View
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "许可证管理";
+            // 在边框样式之后设置客户区大小，Mono下按钮才不被截掉
+            this.ClientSize = new System.Drawing.Size(386, 146);
             this.ResumeLayout(false);
 
         }
