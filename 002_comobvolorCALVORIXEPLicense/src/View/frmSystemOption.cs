@@ -83,7 +83,6 @@ namespace com.obvolor.CALVORIX.EPLicense.View
 			// 
 			// button2
 			// 
-			this.button2.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.button2.Location = new System.Drawing.Point(192, 80);
 			this.button2.Name = "button2";
 			this.button2.Size = new System.Drawing.Size(80, 23);
