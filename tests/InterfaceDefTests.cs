@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.CompilerServices;
 using com.obvolor.CALVORIX.EPLicense.InterfaceDef;
 using Xunit;
 
@@ -15,6 +17,8 @@ namespace EPLicense.Tests
 				objConfig.Open();
 				objConfig.SetProperty("Name", "value");
 				objConfig.SetProperty("Bytes", new byte[] { 1, 2, 255 });
+				objConfig.SetProperty("Empty", "");
+				objConfig.SetProperty("NoBytes", new byte[0]);
 				objConfig.Close();
 
 				CConfig objAgain = new CConfig(objPara.SysPath + "Config\\store");
@@ -23,7 +27,56 @@ namespace EPLicense.Tests
 				objAgain.GetProperty("Bytes", out arrBytValue);
 				Assert.Equal("value", objAgain.GetProperty("Name"));
 				Assert.Equal(new byte[] { 1, 2, 255 }, arrBytValue);
+
+				// An empty value is saved as a Value with no text: it reads back empty and can be set again.
+				objAgain.GetProperty("NoBytes", out arrBytValue);
+				Assert.Empty(arrBytValue);
+				Assert.Equal("", objAgain.GetProperty("Empty"));
+				Assert.True(objAgain.HaveProPerty("Empty"));
+				objAgain.SetProperty("Empty", "set");
+				objAgain.SetProperty("NoBytes", new byte[] { 3 });
+				Assert.Equal("set", objAgain.GetProperty("Empty"));
 			}
+		}
+
+		[Fact]
+		public void CConfig_PlainNameIsCreatedInTheCurrentFolder()
+		{
+			using (TestPara objPara = new TestPara())
+			{
+				string strCurrent = Environment.CurrentDirectory;
+				Environment.CurrentDirectory = objPara.SysPath;
+				try
+				{
+					new CConfig("store").Open();
+				}
+				finally
+				{
+					Environment.CurrentDirectory = strCurrent;
+				}
+				Assert.True(File.Exists(objPara.SysPath + "store.EPLicense"));
+			}
+		}
+
+		[Fact]
+		public void CConfig_FinalizerDropsASaveThatFails()
+		{
+			using (TestPara objPara = new TestPara())
+			{
+				LeaveUnsaved(objPara.SysPath + "Gone\\store");
+				Directory.Delete(objPara.SysPath + "Gone", true);
+				// Without the catch the save's exception on the finalizer thread ends the process.
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void LeaveUnsaved(string strName)
+		{
+			CConfig objConfig = new CConfig(strName);
+			objConfig.Open();
+			objConfig.SetProperty("Name", "value");
 		}
 
 		[Fact]

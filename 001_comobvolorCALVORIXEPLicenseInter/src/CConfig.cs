@@ -22,7 +22,7 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 			
 			int n = m_strFilePath.LastIndexOf("\\");
 
-			// With no backslash the folder stays empty.
+			// With no backslash the folder stays empty and the file lies in the current folder.
 			if(n != -1)
 				m_strPurePath = m_strFilePath.Substring(0, n);
 		
@@ -42,11 +42,18 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 
 		/// <summary>
 		/// Finalizer saves pending changes, so edits not followed by Close are still written when
-		/// the object is collected.
+		/// the object is collected. A save that fails there is dropped, since an exception on the
+		/// finalizer thread would end the process.
 		/// </summary>
 		~CConfig()
 		{
-			Close(); 
+			try
+			{
+				Close(); 
+			}
+			catch
+			{
+			}
 		}
 
 		/// <summary>
@@ -59,7 +66,7 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 			{
 				if( ! File.Exists(m_strFilePath))
 				{
-					if (!System.IO.Directory.Exists(m_strPurePath))
+					if (m_strPurePath != "" && !System.IO.Directory.Exists(m_strPurePath))
 						System.IO.Directory.CreateDirectory(m_strPurePath);
 					m_clsXD = new XmlDocument();
 					m_clsXD.LoadXml("<CONFIG></CONFIG>");
@@ -87,10 +94,12 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 		{
         
 			string strTemp= strName + "." + m_strProjectName;
+			if (m_strPurePath != "")
+				strTemp = m_strPurePath + "\\" + strTemp;
         
-			if (System.IO.File.Exists(m_strPurePath + "\\" + strTemp))
+			if (System.IO.File.Exists(strTemp))
 			{
-				System.IO.File.Delete(m_strPurePath + "\\" + strTemp);
+				System.IO.File.Delete(strTemp);
 			}
 		}
 
@@ -120,8 +129,8 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 		}
 
 		/// <summary>
-		/// Any failure, including a missing key or a Config without Value text, returns an empty
-		/// string and also removes a matching entry.
+		/// Any failure, including a missing key, returns an empty string and also removes a
+		/// matching entry. A Config whose Value has no text reads as an empty string.
 		/// </summary>
 		public string GetProperty(string strName)
 		{
@@ -139,7 +148,7 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 				if(xnode == null)
 					throw new Exception("不存在的信息项");				
 
-				return xnode["Value"].FirstChild.Value;
+				return xnode["Value"].InnerText;
 			}
 			catch
 			{
@@ -192,7 +201,7 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 				if(xnode == null)
 					throw new Exception("不存在的信息项");
 				
-				string strValue =  xnode["Value"].FirstChild.Value;
+				string strValue =  xnode["Value"].InnerText;
 
 				string[] strTemp = strValue.Split('\'');
 
@@ -248,9 +257,9 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 				}
 				else
 				{
-					// Writing an empty value here leaves Value with no text node, so a later get
-					// or set of this key fails.
-					xnode["Value"].FirstChild.Value = strValue;
+					// An empty value is saved as a Value with no text node, so it is set as
+					// inner text.
+					xnode["Value"].InnerText = strValue;
 
 					xnode["Type"].FirstChild.Value = "string";
 				}
@@ -308,7 +317,7 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 				}
 				else
 				{
-					xnode["Value"].FirstChild.Value = strValue;
+					xnode["Value"].InnerText = strValue;
 
 					xnode["Type"].FirstChild.Value = "byte[]";
 				}
