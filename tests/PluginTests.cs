@@ -3,12 +3,17 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
 using System.Web.Services.Protocols;
+using com.obvolor.CALVORIX.EPLicense.Data;
 using com.obvolor.CALVORIX.EPLicense.Log;
+using com.obvolor.CALVORIX.EPLicense.Logical;
 using com.obvolor.CALVORIX.EPLicense.WebReference;
 using com.obvolor.CALVORIX.PlugInterface;
 using Xunit;
 using Plugin = com.obvolor.CALVORIX.EPLicense.View.EPLicense;
+using MainFrm = com.obvolor.CALVORIX.EPLicense.View.EPLicenseMainFrm;
 
 namespace EPLicense.Tests
 {
@@ -56,6 +61,32 @@ namespace EPLicense.Tests
 			Assert.Equal("许可证管理", objInfo.TypeName);
 			Assert.NotNull(objInfo.PlugIcon);
 			Assert.Same(objPlugin.Icon, objInfo.PlugIcon);
+		}
+
+		[Fact]
+		public void ManagementWindow_EnablesItsButtonsOnItsOwnThreadWhenTheDownloadEnds()
+		{
+			using (TestPara objPara = new TestPara())
+			{
+				CertFactory.isDownloadEnd = false;
+				MainFrm objFrm = new MainFrm(null, new CertCenter());
+				objFrm.Init(objPara);
+				objFrm.Show();
+				Button objImport = (Button)objFrm.Controls["button1"];
+				Thread objEnabledOn = null;
+				objImport.EnabledChanged += delegate { objEnabledOn = Thread.CurrentThread; };
+				Assert.False(objImport.Enabled);
+
+				CertFactory.isDownloadEnd = true;
+				for (int i = 0; i < 100 && objEnabledOn == null; i++)
+				{
+					Application.DoEvents();
+					Thread.Sleep(50);
+				}
+				objFrm.Close();
+				Assert.True(objImport.Enabled);
+				Assert.Same(Thread.CurrentThread, objEnabledOn);
+			}
 		}
 
 		[Fact]

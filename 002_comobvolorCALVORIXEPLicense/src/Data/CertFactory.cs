@@ -23,7 +23,7 @@ namespace com.obvolor.CALVORIX.EPLicense.Data
 
         private static readonly string CALVORIXTag = "EP";
         public static bool manualDownloadSign = false;
-        public static bool isDownloadEnd = true;
+        public static volatile bool isDownloadEnd = true;
         public static string strCertInfo = "";
         private string PubKey = "";
         private bool m_bCertIsOK = false;

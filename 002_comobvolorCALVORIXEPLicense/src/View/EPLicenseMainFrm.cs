@@ -59,6 +59,8 @@ namespace com.obvolor.CALVORIX.EPLicense.View
                 this.button1.Enabled = false;
                 this.button2.Enabled = false;
                 this.button4.Enabled = false;
+                // 先创建窗体句柄，线程才能把启用按钮交回窗体的线程
+                this.CreateHandle();
                 Thread thrControlEnable = new Thread(new ThreadStart(ControlEnable));
                 thrControlEnable.Start();
             }
@@ -234,11 +236,12 @@ namespace com.obvolor.CALVORIX.EPLicense.View
 			}
 			catch(EPLicenseException Exception)
 			{
-				// EPLicenseException is logged. All other errors are ignored.
+				// EPLicenseException is logged. All other errors are shown.
 				Exception.Log();
 			}
-			catch
+			catch(Exception ex)
 			{
+				MessageBox.Show(ex.Message + " 导入失败！");
 			}
 		}
  
@@ -284,25 +287,35 @@ namespace com.obvolor.CALVORIX.EPLicense.View
                 CertFactory.manualDownloadSign = false;
                 RefreshList();
             }
-            catch
+            catch (Exception ex)
             {
                 CertFactory.manualDownloadSign = false;
+                MessageBox.Show(ex.Message + " 更新许可证失败！");
             }
             this.Cursor = Cursors.Default;
         }
 
         /// <summary>
-        /// Waits until the download thread in EPLicense sets isDownloadEnd, then enables the three
-        /// disabled buttons.
+        /// Waits until the download thread in EPLicense sets isDownloadEnd, then has the window's
+        /// own thread enable the three disabled buttons. A window already closed is left as it is.
         /// </summary>
         void ControlEnable()
         {
             while (CertFactory.isDownloadEnd == false)
             { 
             }
-            this.button1.Enabled = true;
-            this.button2.Enabled = true;
-            this.button4.Enabled = true;
+            try
+            {
+                this.BeginInvoke(new MethodInvoker(delegate
+                {
+                    this.button1.Enabled = true;
+                    this.button2.Enabled = true;
+                    this.button4.Enabled = true;
+                }));
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
 	}
 }
