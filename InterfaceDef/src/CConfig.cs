@@ -141,9 +141,9 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 				
 				// The key is placed inside quotes in the XPath, so a key containing an apostrophe
 				// makes the query fail.
-				string strPEFIX = "//Config[@Key='" + strName + "']";
+				string strXPath = "//Config[@Key='" + strName + "']";
 
-				XmlNode xnode = m_clsXD.SelectSingleNode(strPEFIX);
+				XmlNode xnode = m_clsXD.SelectSingleNode(strXPath);
 
 				if(xnode == null)
 					throw new Exception("不存在的信息项");				
@@ -167,9 +167,9 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 				if(m_clsXD == null)
 					throw new Exception("文件未打开异常");
         
-				string strPEFIX = "//Config[@Key='" + strName + "']";
+				string strXPath = "//Config[@Key='" + strName + "']";
 
-				XmlNode xnode = m_clsXD.SelectSingleNode(strPEFIX);
+				XmlNode xnode = m_clsXD.SelectSingleNode(strXPath);
 
 				if(xnode == null)
 					return false;
@@ -194,9 +194,9 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 				if(m_clsXD == null)
 					throw new Exception("文件未打开异常");
 				
-				string strPEFIX = "//Config[@Key='" + strName + "']";
+				string strXPath = "//Config[@Key='" + strName + "']";
 
-				XmlNode xnode = m_clsXD.SelectSingleNode(strPEFIX);
+				XmlNode xnode = m_clsXD.SelectSingleNode(strXPath);
 
 				if(xnode == null)
 					throw new Exception("不存在的信息项");
@@ -231,9 +231,9 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 			{
 				if(m_clsXD == null)
 					throw new Exception("文件未打开异常");
-				string strPEFIX = "//Config[@Key='" + strName + "']";
+				string strXPath = "//Config[@Key='" + strName + "']";
 
-				XmlNode xnode = m_clsXD.SelectSingleNode(strPEFIX);
+				XmlNode xnode = m_clsXD.SelectSingleNode(strXPath);
 
 				if ( xnode == null)
 				{
@@ -291,9 +291,9 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 			{
 				if(m_clsXD == null)
 					throw new Exception("文件未打开异常");
-				string strPEFIX = "//Config[@Key='" + strName + "']";
+				string strXPath = "//Config[@Key='" + strName + "']";
 
-				XmlNode xnode = m_clsXD.SelectSingleNode(strPEFIX);
+				XmlNode xnode = m_clsXD.SelectSingleNode(strXPath);
 
 				if ( xnode == null)
 				{
@@ -338,9 +338,9 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 			if(m_clsXD == null)
 				throw new Exception("文件未打开异常");
         
-			string strPEFIX = "//Config[@Key='" + strName + "']";
+			string strXPath = "//Config[@Key='" + strName + "']";
 
-			XmlNode xnode = m_clsXD.SelectSingleNode(strPEFIX);
+			XmlNode xnode = m_clsXD.SelectSingleNode(strXPath);
 
 			if(xnode != null)
 			{

@@ -12,11 +12,11 @@ namespace com.obvolor.CALVORIX.EPLicense.InterfaceDef
 		/// </summary>
 		public void RemoveItem(ConfigItem obj)
 		{
-			foreach(ConfigItem chlid in this)
+			foreach(ConfigItem objChild in this)
 			{
-				if (chlid.ConfigValue == obj.ConfigValue)
+				if (objChild.ConfigValue == obj.ConfigValue)
 				{
-					this.Remove(chlid);
+					this.Remove(objChild);
 					return;
 				}
 			}
