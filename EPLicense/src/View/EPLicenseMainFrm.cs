@@ -234,10 +234,10 @@ namespace com.obvolor.CALVORIX.EPLicense.View
 					RefreshList();
 				}
 			}
-			catch(EPLicenseException Exception)
+			catch(EPLicenseException ex)
 			{
 				// EPLicenseException is logged. All other errors are shown.
-				Exception.Log();
+				ex.Log();
 			}
 			catch(Exception ex)
 			{
