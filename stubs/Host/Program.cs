@@ -72,9 +72,9 @@ namespace Host
 					}
 					break;
 				case "info":
-					PluginInfo objInfoP = objPlugin.GetPluginInfo();
-					Console.WriteLine("Name={0} TypeName={1} PlugIcon={2}", objInfoP.Name, objInfoP.TypeName,
-						objInfoP.PlugIcon == null ? "null" : objInfoP.PlugIcon.Width + "x" + objInfoP.PlugIcon.Height);
+					PluginInfo objPluginInfo = objPlugin.GetPluginInfo();
+					Console.WriteLine("Name={0} TypeName={1} PlugIcon={2}", objPluginInfo.Name, objPluginInfo.TypeName,
+						objPluginInfo.PlugIcon == null ? "null" : objPluginInfo.PlugIcon.Width + "x" + objPluginInfo.PlugIcon.Height);
 					break;
 				default:
 					Console.Error.WriteLine("unknown command: " + args[1]);
